@@ -81,7 +81,7 @@ namespace Belledex.Tests
             });
             _activity.trackingData = "logo_red";
             _activity.trackingMatrix = new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, -2, 1 };
-            _activity.projectionMatrix = new float[] { 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, -1, -1, 0, 0, -0.2f, 0 };
+            _activity.projectionMatrix = new float[] { 2, 0, 0, 0, 0, 2, 0, 0, 0, 0, -1.002f, -1, 0, 0, -0.2002f, 0 };
 
             EngineLoop.RunFrame();
             _activity.trackingData = null;

@@ -24,6 +24,7 @@ namespace Belledex.Tests
         {
             EngineLoop.ClearScene();
             Application.platform = RuntimePlatform.LinuxEditor;
+            Input.deviceOrientation = DeviceOrientation.Unknown;
         }
 
         /// <summary>As a scene file is loaded: built inactive, its serialized fields set, then activated.</summary>
