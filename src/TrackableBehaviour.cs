@@ -26,6 +26,7 @@ namespace Belledex
             set
             { 
                 _targetPattern = value;
+                _targetPatternRegex = GetRegexFromTargetPattern(value);
             }
         }
 
@@ -90,8 +91,7 @@ namespace Belledex
         {
             if (_targetPatternRegex == null)
             {
-                // Built once from the serialized pattern. Changing TargetPattern afterwards does
-                // not rebuild it.
+                // Built from the serialized pattern, unless TargetPattern has already been set.
                 _targetPatternRegex = GetRegexFromTargetPattern(_targetPattern);
             }
 

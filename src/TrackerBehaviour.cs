@@ -101,6 +101,7 @@ namespace Belledex
             if (!_initialized)
             {
                 OnInitialize();
+                _initialized = true;
             }
         }
 

@@ -16,12 +16,18 @@ namespace Belledex.Tests
         }
 
         [Fact]
-        public void CameraHandsTheLicenceKeyAndTheTextureToTheSdk()
+        public void CameraStartsTheSdkUpdatesItEveryFrameAndStopsItOnDestroy()
         {
             var camera = LoadCamera("android-key");
+            EngineLoop.RunFrame();
+            EngineLoop.RunFrame();
+            Object.Destroy(camera.gameObject);
 
             Assert.Equal(new object[] { "android-key", "TrackerManager" }, _activity.LastArguments["initActivity"]);
             Assert.Equal(camera.CameraTexture.GetNativeTexturePtr().ToInt32(), _activity.LastArguments["startBelledexNativeSDK"][0]);
+            Assert.Equal(2, _activity.Calls["updateAndDraw"]);
+            Assert.Equal(1, _activity.Calls["stopBelledexNativeSDK"]);
+            Assert.Equal(1, _activity.Calls["destroyBelledexNativeSDK"]);
         }
 
         [Fact]
