@@ -40,14 +40,12 @@ namespace UnityEngine
 
         public FieldType GetStatic<FieldType>(string fieldName)
         {
-            return Convert<FieldType>(javaClass.GetField(fieldName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+            return Convert<FieldType>(javaClass.GetField(fieldName).GetValue(null));
         }
 
         internal object Invoke(string methodName, object[] args)
         {
-            var method = javaClass.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                .First(m => m.Name == methodName && m.GetParameters().Length == args.Length);
-            return method.Invoke(method.IsStatic ? null : javaObject, args);
+            return javaClass.GetMethods().First(m => m.Name == methodName && m.GetParameters().Length == args.Length).Invoke(javaObject, args);
         }
 
         private static T Convert<T>(object value)
