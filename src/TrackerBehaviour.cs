@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Events;
@@ -151,8 +152,6 @@ namespace Belledex
                     {
                         registeredTracker.IsKnown = false;
                         registeredTracker.OnExitFieldOfVision.Invoke(_trackedTargetName);
-
-                        _trackedTargetName = null;
                     }
                 }
             }
@@ -164,7 +163,7 @@ namespace Belledex
         /// </summary>
         internal void TrackablesChanged(string targetName, float[] targetModelViewMatrix, float[] projectionMatrix)
         {
-            foreach (TrackableBehaviour registeredTrackable in _registeredTrackables)
+            foreach (TrackableBehaviour registeredTrackable in _registeredTrackables.OrderBy(trackable => trackable.IncludesTargetName(targetName)))
             {
                 if (registeredTrackable.IncludesTargetName(targetName))
                 {
@@ -186,8 +185,6 @@ namespace Belledex
                 {
                     registeredTrackable.IsKnown = false;
                     registeredTrackable.OnExitFieldOfVision.Invoke(_trackedTargetName);
-
-                    _trackedTargetName = null;
                 }
             }
         }

@@ -148,6 +148,27 @@ namespace Belledex.Tests
         }
 
         [Fact]
+        public void ExitsComeBeforeEntersAndReportTheTargetThatWasTracked()
+        {
+            var tracker = LoadTracker<ClientTracker>(t =>
+            {
+                t.UseCustomUrl = true;
+                t.TargetPath = "file:///targets.wtc";
+                Watch(AddTrackable(t, "cup"));
+                Watch(AddTrackable(t, "menu?"));
+                Watch(AddTrackable(t, "c*"));
+            });
+            ShowTarget("menu2");
+            EngineLoop.RunFrame();
+
+            ShowTarget("cup");
+            EngineLoop.RunFrame();
+            tracker.enabled = false;
+
+            Assert.Equal(new[] { "enter menu2", "exit menu2", "enter cup", "enter cup", "exit cup", "exit cup" }, Log);
+        }
+
+        [Fact]
         public void ChangingThePatternOfARunningTrackableChangesWhatItMatches()
         {
             TrackableBehaviour trackable = null;
