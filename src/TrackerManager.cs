@@ -244,7 +244,7 @@ namespace Belledex
 
         internal void CloudTrackerRecognitionInterruption(string suggestedInterval)
         {
-            ((CloudTracker)_activeTracker).OnRecognitionInterruption.Invoke(double.Parse(suggestedInterval));
+            ((CloudTracker)_activeTracker).OnRecognitionInterruption.Invoke(double.Parse(suggestedInterval, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         internal void StartTrackingMapRecording(TrackingMapRecorder recorder)
@@ -278,11 +278,12 @@ namespace Belledex
 
         private void StartRecordingFailed(string errorMessage)
         {
-            // A start failure keeps the recorder set, so a new start is refused until a stop
-            // result clears it.
+            // A start failure ends the recording, so a new start is accepted.
             if (_activeRecorder != null)
             {
                 _activeRecorder.OnRecordingError.Invoke(errorMessage);
+                _activeRecorder.IsRecording = false;
+                _activeRecorder = null;
             }
         }
 

@@ -55,7 +55,7 @@ namespace Belledex
         /// <summary>
         /// This variable indicates whether map recording is currently ongoing or not. Returns whether the recorder is currently recording or not
         /// </summary>
-        public bool IsRecording { get; private set; }
+        public bool IsRecording { get; internal set; }
 
         /// <summary>
         /// Name of a tracking map, which can also be used to load a tracking map through <see cref="ClientTracker" />. Name of the recorded TrackingMap.

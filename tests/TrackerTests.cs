@@ -141,10 +141,13 @@ namespace Belledex.Tests
             Assert.True(recorder.StopRecording());
             SendFromNative("StopRecordingSuccessful", "office");
             Assert.False(recorder.StopRecording());
+            Assert.True(recorder.StartRecording());
+            SendFromNative("StartRecordingFailed", "no camera");
+            Assert.True(recorder.StartRecording());
 
-            Assert.Equal(2, _activity.Calls["startTrackingMapRecording"]);
+            Assert.Equal(4, _activity.Calls["startTrackingMapRecording"]);
             Assert.Equal("office", _activity.LastArguments["stopTrackingMapRecording"][0]);
-            Assert.Equal(new[] { "quality Good", "error disk full", "finished office" }, Log);
+            Assert.Equal(new[] { "quality Good", "error disk full", "finished office", "error no camera" }, Log);
         }
 
         [Fact]
