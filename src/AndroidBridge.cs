@@ -34,13 +34,13 @@ namespace Belledex
         {
             try
             {
-                // If this lookup throws, the error is only logged and androidJNIType stays null,
-                // so the next line throws anyway.
+                // If this lookup throws, the error is logged and thrown on.
                 androidJNIType = Type.GetType("UnityEngine.AndroidJNI,UnityEngine.dll", true);
             }
             catch(Exception e)
             {
                 Debug.Log(e.Message);
+                throw;
             }
 
             MethodInfo mi = androidJNIType.GetMethod("AttachCurrentThread",
@@ -285,13 +285,21 @@ namespace Belledex
                 var relativeFilePath = wtcPath.Substring(Application.streamingAssetsPath.Length + 1);
                 var newFilePath = Application.persistentDataPath + "/" + relativeFilePath;
                 Directory.CreateDirectory(Path.GetDirectoryName(newFilePath));
-                WWW localArchiveLoader = new WWW(wtcPath);
+                using WWW localArchiveLoader = new WWW(wtcPath);
                 // Busy-waits on the calling thread until the load completes, blocking it for the
                 // whole read.
                 do { } while (!localArchiveLoader.isDone);
-                // Overwrites any earlier copy, so each instantiation re-copies the file.
-                File.WriteAllBytes(newFilePath, localArchiveLoader.bytes);
-                wtcPath = "file://" + newFilePath;
+                if (!string.IsNullOrEmpty(localArchiveLoader.error))
+                {
+                    // Nothing is copied, and the path is handed on as it is.
+                    Debug.LogError("Unable to copy " + wtcPath + ": " + localArchiveLoader.error);
+                }
+                else
+                {
+                    // Overwrites any earlier copy, so each instantiation re-copies the file.
+                    File.WriteAllBytes(newFilePath, localArchiveLoader.bytes);
+                    wtcPath = "file://" + newFilePath;
+                }
             }
  
             CallAndroid("instantiateClientTracker", wtcPath, targetsForExtendedTracking, is3DTracker, id);

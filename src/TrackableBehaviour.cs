@@ -199,10 +199,10 @@ namespace Belledex
                 float height = _preview.height;
 
                 // Keeps the texture's aspect ratio on the quad. Example: a 200x100 preview halves
-                // the z scale.
+                // the y scale.
                 if (width > height)
                 {
-                    scale.z = (height / width) * scale.z;
+                    scale.y = (height / width) * scale.y;
                 }
                 else
                 {

@@ -100,7 +100,7 @@ namespace UnityEngine
     }
 
     /// <summary>Reads file:// and jar:file://archive!/entry URLs, at once.</summary>
-    public sealed class WWW
+    public sealed class WWW : IDisposable
     {
         public WWW(string url)
         {
@@ -131,6 +131,11 @@ namespace UnityEngine
         public bool isDone { get { return true; } }
         public byte[] bytes { get; } = new byte[0];
         public string error { get; }
+
+        // Nothing is held open: the file is read whole in the constructor.
+        public void Dispose()
+        {
+        }
     }
 
     public sealed class SerializeField : Attribute
